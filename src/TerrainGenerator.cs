@@ -341,7 +341,7 @@ public class TerrainGenerator : MonoBehaviour {
 
 		int centercolumn;
 		if (bottom < length/2) {
-			centercolumn = length - 1 - (length/2 - bottom + 1);
+			centercolumn = length - 1 - (length/2 - bottom - 1);
 		}
 		else {
 			centercolumn = bottom - (length/2);
@@ -349,7 +349,7 @@ public class TerrainGenerator : MonoBehaviour {
 
 		int rightcolumn;
 		if (right < length/2) {
-			rightcolumn = length - 1 - (length/2 - right + 1);
+			rightcolumn = length - 1 - (length/2 - right - 1);
 		}
 		else {
 			rightcolumn = right - (length/2);

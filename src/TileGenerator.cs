@@ -115,7 +115,7 @@ public class TileGenerator : MonoBehaviour {
 		
 		int centercolumn;
 		if (bottom < length/2) {
-			centercolumn = length - 1 - (length/2 - bottom + 1);
+			centercolumn = length - 1 - (length/2 - bottom - 1);
 		}
 		else {
 			centercolumn = bottom - (length/2);
@@ -123,7 +123,7 @@ public class TileGenerator : MonoBehaviour {
 		
 		int rightcolumn;
 		if (right < length/2) {
-			rightcolumn = length - 1 - (length/2 - right + 1);
+			rightcolumn = length - 1 - (length/2 - right - 1);
 		}
 		else {
 			rightcolumn = right - (length/2);
