@@ -16,7 +16,7 @@ public class FishPerFrame : MonoBehaviour {
 		if(fish == null) {
 			fish = fishContainer.GetComponent<GenerateFish>().getFish();
 			if(fish != null) {
-				startCount = Time.frameCount;
+				startCount = Time.frameCount + 1;
 			}
 		} else if (Time.frameCount < 1000 + startCount) {
 			foreach (GameObject t in fish) {
