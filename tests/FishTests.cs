@@ -155,7 +155,7 @@ public class FishTests {
 	public void crabFollowsALeaderAhead() {
 		Program.Scene scene = empty(true);
 		GameObject follower = spawn(scene.crab, new Vector3(0, floor + 0.2f, 0), Vector3.forward);
-		GameObject leader = spawn(scene.crab, new Vector3(0, floor + 0.2f, 3), Vector3.forward);
+		GameObject leader = spawn(scene.crab, new Vector3(2, floor + 0.2f, 3), Vector3.forward);
 		GameObject high = spawn(scene.crab, new Vector3(-10, 3, -10), Vector3.forward);
 		Engine.playFrame();
 		// the leader, whose neighbour is behind it, roams towards a point on its circle
@@ -165,12 +165,14 @@ public class FishTests {
 		Assert.Equal(1 - 9.81f * Time.deltaTime, follower.rigidbody.velocity.y, 4);
 		Assert.Equal(1 - 9.81f * Time.deltaTime, leader.rigidbody.velocity.y, 4);
 		Assert.Equal(-9.81f * Time.deltaTime, high.rigidbody.velocity.y, 4);
-		// from the next frame the follower goes by arrival behind its leader (2 z) and separation from it (-z)
+		// from the next frame the follower, whose leader is 34° off its way, goes by arrival behind it and separation from it
+		Vector3 f = follower.transform.position, l = leader.transform.position;
+		Vector3 expected = (l - leader.transform.forward - f).normalized * 2 + (f - l).normalized;
 		Vector3 before = follower.rigidbody.velocity.normalized * 0.4f;
 		Engine.playFrame();
 		Vector3 follow = (follower.rigidbody.velocity - before) / Time.deltaTime;
-		Assert.Equal(0, follow.x, 1);
-		Assert.Equal(1, follow.z, 1);
+		Assert.Equal(expected.x, follow.x, 2);
+		Assert.Equal(expected.z, follow.z, 2);
 	}
 
 	// the leg's turn about its knee, in degrees
@@ -179,7 +181,10 @@ public class FishTests {
 	[Fact]
 	public void crabLegsSwingAboutTheirKnees() {
 		Program.Scene scene = empty(true);
-		Transform leg = spawn(scene.crab, new Vector3(0, floor + 0.33f, 0), Vector3.forward).transform.Find("Leg");
+		Transform crab = spawn(scene.crab, new Vector3(0, floor + 0.33f, 0), Vector3.forward).transform, leg = crab.Find("Leg");
+		// where the knee stands on the crab
+		System.Func<Vector3> knee = () => Quaternion.Inverse(crab.rotation) * (leg.Find("Knee").position - crab.position);
+		Vector3 kneeAtStart = knee();
 		var swings = new List<float> { 0 };
 		float last = -30; // the stance, before the first swing
 		for (int frame = 0; frame < 400; frame++) {
@@ -191,6 +196,7 @@ public class FishTests {
 			swings[^1] += step;
 		}
 		Assert.True(swings.Count > 4);
+		Assert.Equal(0, (knee() - kneeAtStart).magnitude, 3);
 		for (int i = 0; i < swings.Count - 1; i++) Assert.InRange(swings[i] * (i % 2 == 0 ? 1 : -1), 60, 61.6f);
 	}
 

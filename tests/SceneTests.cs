@@ -19,6 +19,18 @@ public class SceneTests {
 		Assert.Equal(c.z + half * size, pieces.Max(g => g.transform.position.z), 2);
 	}
 
+	// a 33×33 heightmap with its border at 1, the splat textures, and 50 objects on it
+	static void assertBuilt(Terrain t, TerrainGenerator generator) {
+		float[,] h = t.terrainData.GetHeights(0, 0, 33, 33);
+		for (int i = 0; i < 33; i++)
+			Assert.True(h[0, i] == 1 && h[32, i] == 1 && h[i, 0] == 1 && h[i, 32] == 1);
+		Assert.Same(generator.texture, t.terrainData.splatPrototypes[0].texture);
+		Assert.Same(generator.normal, t.terrainData.splatPrototypes[0].normalMap);
+		Collider[] objects = Object.FindObjectsOfType<BoxCollider>().Where(b => b.transform.parent == t.transform).ToArray();
+		Assert.Equal(50, objects.Length);
+		Assert.All(objects, o => Assert.InRange(o.transform.position.x - t.transform.position.x, 0, 100));
+	}
+
 	[Fact]
 	public void terrainsAreBuiltWithTheirObjects() {
 		Program.Scene scene = Program.build(false);
@@ -26,17 +38,7 @@ public class SceneTests {
 		Terrain[] terrains = Object.FindObjectsOfType<Terrain>();
 		Assert.Equal(new[] { -100f, 0, 100 }, terrains.Select(t => t.transform.position.x).Distinct().OrderBy(x => x));
 		Assert.Equal(new[] { -100f, 0, 100 }, terrains.Select(t => t.transform.position.z).Distinct().OrderBy(z => z));
-		var generator = scene.ground.GetComponent<TerrainGenerator>();
-		foreach (Terrain t in terrains) {
-			float[,] h = t.terrainData.GetHeights(0, 0, 33, 33);
-			for (int i = 0; i < 33; i++)
-				Assert.True(h[0, i] == 1 && h[32, i] == 1 && h[i, 0] == 1 && h[i, 32] == 1);
-			Assert.Same(generator.texture, t.terrainData.splatPrototypes[0].texture);
-			Assert.Same(generator.normal, t.terrainData.splatPrototypes[0].normalMap);
-			Collider[] objects = Object.FindObjectsOfType<BoxCollider>().Where(b => b.transform.parent == t.transform).ToArray();
-			Assert.Equal(50, objects.Length);
-			Assert.All(objects, o => Assert.InRange(o.transform.position.x - t.transform.position.x, 0, 100));
-		}
+		Assert.All(terrains, t => assertBuilt(t, scene.ground.GetComponent<TerrainGenerator>()));
 	}
 
 	[Fact]
@@ -61,6 +63,7 @@ public class SceneTests {
 		scene.player.transform.position = scene.start + new Vector3(x * size, 0, z * size);
 		Engine.playFrame();
 		assertCentred(scene.player, tiles ? 5 : 1, size);
+		if (!tiles) Assert.All(Object.FindObjectsOfType<Terrain>(), t => assertBuilt(t, scene.ground.GetComponent<TerrainGenerator>()));
 	}
 
 	// the example's square route: every piece is crossed in every direction, many times in a row

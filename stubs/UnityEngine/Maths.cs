@@ -3,7 +3,7 @@
 using System;
 
 namespace UnityEngine {
-	public enum Space { World, Self }
+	public enum Space { World }
 
 	public struct Vector2 {
 		public float x, y;

@@ -162,10 +162,8 @@ namespace UnityEngine {
 
 		public void Rotate(Vector3 eulers) => localRotation = localRotation * Quaternion.Euler(eulers.x, eulers.y, eulers.z);
 
-		public void Rotate(float x, float y, float z, Space relativeTo) {
-			if (relativeTo == Space.Self) Rotate(new Vector3(x, y, z));
-			else rotation = Quaternion.Euler(x, y, z) * rotation;
-		}
+		// about the world's axes (the scripts pass Space.World)
+		public void Rotate(float x, float y, float z, Space relativeTo) => rotation = Quaternion.Euler(x, y, z) * rotation;
 
 		public void RotateAround(Vector3 point, Vector3 axis, float angle) {
 			Quaternion q = Quaternion.AngleAxis(angle, axis);
