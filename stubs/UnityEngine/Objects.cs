@@ -106,7 +106,7 @@ namespace UnityEngine {
 		internal Transform _parent;
 		internal List<Transform> children = new List<Transform>();
 
-		public Vector3 localPosition { get => _localPosition; set { _localPosition = value; changed(); } }
+		internal Vector3 localPosition { get => _localPosition; set { _localPosition = value; changed(); } }
 		public Quaternion localRotation { get => _localRotation; set { _localRotation = value; changed(); } }
 		public Vector3 localScale { get => _localScale; set { _localScale = value; changed(); } }
 
