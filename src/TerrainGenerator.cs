@@ -47,13 +47,13 @@ public class TerrainGenerator : MonoBehaviour {
 
 		
 		// Break into 4 squares and recursively do it again
-		float[,] temp1 = diamondSquare(heights, xStart, yStart, mid, noise / 2.0f);
+		float[,] temp1 = diamondSquare(heights, xStart, yStart, mid + 1, noise / 2.0f);
 		heights = temp1;
-		temp1 = diamondSquare(heights, xStart, yStart + mid, mid, noise / 2.0f);
+		temp1 = diamondSquare(heights, xStart, yStart + mid, mid + 1, noise / 2.0f);
 		heights = temp1;
-		temp1 = diamondSquare(heights, xStart + mid, yStart, mid, noise / 2.0f);
+		temp1 = diamondSquare(heights, xStart + mid, yStart, mid + 1, noise / 2.0f);
 		heights = temp1;
-		temp1 = diamondSquare(heights, xStart + mid, yStart + mid, mid, noise / 2.0f);
+		temp1 = diamondSquare(heights, xStart + mid, yStart + mid, mid + 1, noise / 2.0f);
 		heights = temp1;
 		
 		return heights;

@@ -39,6 +39,11 @@ public class SceneTests {
 		Assert.Equal(new[] { -100f, 0, 100 }, terrains.Select(t => t.transform.position.x).Distinct().OrderBy(x => x));
 		Assert.Equal(new[] { -100f, 0, 100 }, terrains.Select(t => t.transform.position.z).Distinct().OrderBy(z => z));
 		Assert.All(terrains, t => assertBuilt(t, scene.ground.GetComponent<TerrainGenerator>()));
+		// without noise, diamond-square reaches every point of the map from its four corners
+		float[,] heights = new float[33, 33];
+		heights[0, 0] = heights[0, 32] = heights[32, 0] = heights[32, 32] = 1;
+		heights = scene.ground.GetComponent<TerrainGenerator>().diamondSquare(heights, 0, 0, 33, 0);
+		Assert.All(heights.Cast<float>(), h => Assert.True(h > 0));
 	}
 
 	[Fact]
