@@ -39,15 +39,15 @@ public class Wander : MonoBehaviour {
 		if (vector.x >= 20 + targetVector.x) {
 			flee.x = -Mathf.Abs(40 + targetVector.x - vector.x);
 		}
-		else if (vector.x <= -(20 + targetVector.x)) {
-			flee.x = Mathf.Abs(-(40 + targetVector.x) - vector.x);
+		else if (vector.x <= targetVector.x - 20) {
+			flee.x = Mathf.Abs(targetVector.x - 40 - vector.x);
 		}
 		
-		if (vector.z >= 20 + targetVector.x) {
-			flee.z = -Mathf.Abs(40 + targetVector.x - vector.z);
+		if (vector.z >= 20 + targetVector.z) {
+			flee.z = -Mathf.Abs(40 + targetVector.z - vector.z);
 		}
-		else if (vector.z <= -(20 + targetVector.x)) {
-			flee.z = Mathf.Abs(-(40 + targetVector.x) - vector.z);
+		else if (vector.z <= targetVector.z - 20) {
+			flee.z = Mathf.Abs(targetVector.z - 40 - vector.z);
 		}
 		
 		float height = 24.5f;

@@ -92,7 +92,6 @@ public class FishTests {
 		wall.AddComponent<BoxCollider>().size = new Vector3(20, 20, 1);
 		wall.transform.position = new Vector3(0, 15, 10);
 		GameObject alone = spawn(scene.flockingFish, new Vector3(-30, 15, 0), Vector3.forward);
-		GameObject beyond = spawn(scene.flockingFish, new Vector3(55, 15, 0), Vector3.forward);
 		GameObject high = spawn(scene.flockingFish, new Vector3(0, 26, -30), Vector3.forward);
 		Engine.playFrame();
 		// separation -x, cohesion 1.5 x, alignment 2 z, the wall 4 -z
@@ -103,7 +102,6 @@ public class FishTests {
 		// alone: towards its "Wanderer", give or take a unit
 		Assert.Equal(2, firstForce(alone).magnitude, 3);
 		Assert.InRange(Vector3.Angle(firstForce(alone), Vector3.forward), 0, 30.01f);
-		Assert.True(firstForce(beyond).x < 0);
 		Assert.True(firstForce(high).y < 0);
 	}
 
@@ -127,12 +125,21 @@ public class FishTests {
 		Assert.Equal(100, changes[1] - changes[0]);
 	}
 
+	// the edges stand round the player, in x and in z: 20 from it for wandering fish and crabs, 50 for flocking fish;
+	// a fish 5 beyond one, heading half outwards, is sent back
 	[Fact]
-	public void wanderingFishFleesTheEdgeAndTheHeights() {
+	public void fishFleeTheEdgesRoundThePlayer() {
 		Program.Scene scene = empty(false);
-		GameObject fish = spawn(scene.wanderingFish, new Vector3(25, 26, 0), Vector3.forward);
+		Vector3 p = new Vector3(100, 0, 50);
+		scene.player.transform.position = p + 3 * Vector3.up;
+		GameObject high = spawn(scene.wanderingFish, p + 26 * Vector3.up, Vector3.forward);
+		var fish = new List<(GameObject, Vector3)>();
+		foreach (Vector3 d in new[] { Vector3.right, -Vector3.right, Vector3.forward, -Vector3.forward })
+			foreach ((GameObject prefab, float edge, float y) in new[] { (scene.wanderingFish, 20f, 10f), (scene.flockingFish, 50f, 15f), (scene.crab, 20f, 5f) })
+				fish.Add((spawn(prefab, p + (edge + 5) * d + y * Vector3.up, d + new Vector3(d.z, 0, -d.x)), d));
 		Engine.playFrame();
-		Assert.True(firstForce(fish).x < 0 && firstForce(fish).y < 0);
+		Assert.True(firstForce(high).y < 0);
+		Assert.All(fish, f => Assert.True(Vector3.Angle(firstForce(f.Item1), f.Item2) > 90, f.Item1.name + " at " + f.Item1.transform.position));
 	}
 
 	static float floor = 0.5f; // the top of the example's tiles

@@ -59,13 +59,13 @@ public class CrabWander : MonoBehaviour {
 		Vector3 playerPos = player.position; // I want the walk to continous to occur around the player so added
 		if(pos.x >= 20 + playerPos.x){
 			flee.x = -Mathf.Abs((40+playerPos.x) - pos.x);
-		}else if(pos.x <= -(20 + playerPos.x)){
-			flee.x = Mathf.Abs((-(40+playerPos.x)) - pos.x);
+		}else if(pos.x <= playerPos.x - 20){
+			flee.x = Mathf.Abs((playerPos.x - 40) - pos.x);
 		}
-		if(pos.z >= 20 + playerPos.x){
-			flee.z = -Mathf.Abs((40+playerPos.x) - pos.z);
-		}else if(pos.z <= -(20 + playerPos.x)){
-			flee.z = Mathf.Abs((-(40+playerPos.x)) - pos.z);
+		if(pos.z >= 20 + playerPos.z){
+			flee.z = -Mathf.Abs((40+playerPos.z) - pos.z);
+		}else if(pos.z <= playerPos.z - 20){
+			flee.z = Mathf.Abs((playerPos.z - 40) - pos.z);
 		}
 		return flee;
 	}

@@ -83,13 +83,13 @@ public class Flock : MonoBehaviour {
 		Vector3 playerPos = player.transform.position;
 		if(pos.x >= 50 + playerPos.x){
 			flee.x = -Mathf.Abs((60+playerPos.x) - pos.x);
-		}else if(pos.x <= -(50 + playerPos.x)){
-			flee.x = Mathf.Abs((-(60+playerPos.x)) - pos.x);
+		}else if(pos.x <= playerPos.x - 50){
+			flee.x = Mathf.Abs((playerPos.x - 60) - pos.x);
 		}
-		if(pos.z >= 50 + playerPos.x){
-			flee.z = -Mathf.Abs((60+playerPos.x) - pos.z);
-		}else if(pos.z <= -(50 + playerPos.x)){
-			flee.z = Mathf.Abs((-(60+playerPos.x)) - pos.z);
+		if(pos.z >= 50 + playerPos.z){
+			flee.z = -Mathf.Abs((60+playerPos.z) - pos.z);
+		}else if(pos.z <= playerPos.z - 50){
+			flee.z = Mathf.Abs((playerPos.z - 60) - pos.z);
 		}
 		float height = 24.5f;
 		if(pos.y >= height){
