@@ -136,7 +136,7 @@ public static class Program {
 			return;
 		}
 		System.Console.WriteLine($"  {name}: {fish.Length}, mean height {fish.Average(f => f.transform.position.y):F2}, "
-			+ $"speed {fish.Average(f => f.rigidbody.velocity.magnitude):F2}, distance from the player {fish.Average(f => (f.transform.position - player).magnitude):F1}");
+			+ $"speed {fish.Average(f => f.GetComponent<Rigidbody>().velocity.magnitude):F2}, distance from the player {fish.Average(f => (f.transform.position - player).magnitude):F1}");
 	}
 
 	public static void Main(string[] args) {

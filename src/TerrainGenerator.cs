@@ -256,7 +256,7 @@ public class TerrainGenerator : MonoBehaviour {
 		water.GetComponent<MeshFilter>().mesh = mesh;
 		mesh.RecalculateBounds();
 		water.GetComponent<MeshCollider>().sharedMesh = mesh;
-		water.GetComponent<MeshRenderer>().renderer.material = mat;
+		water.GetComponent<MeshRenderer>().material = mat;
 	}
 
 	private void moveRowToTop() {

@@ -82,7 +82,7 @@ public class Wander : MonoBehaviour {
 		else {
 			transform.rotation = Quaternion.Slerp(transform.rotation, rotate, Time.deltaTime*2);
 		}
-		gameObject.rigidbody.AddForce(towards);
-		rigidbody.velocity = rigidbody.velocity.normalized * maxSpeed;
+		GetComponent<Rigidbody>().AddForce(towards);
+		GetComponent<Rigidbody>().velocity = GetComponent<Rigidbody>().velocity.normalized * maxSpeed;
 	}
 }

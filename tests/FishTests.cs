@@ -25,7 +25,7 @@ public class FishTests {
 	}
 
 	// the force of a body's first frame, from rest and without gravity
-	static Vector3 firstForce(GameObject fish) => fish.rigidbody.velocity / Time.deltaTime;
+	static Vector3 firstForce(GameObject fish) => fish.GetComponent<Rigidbody>().velocity / Time.deltaTime;
 
 	[Fact]
 	public void fishAreSpawnedRoundThePlayer() {
@@ -79,7 +79,7 @@ public class FishTests {
 	public void flockingFishSwimAtSpeed4() {
 		Program.build(false);
 		Engine.play(50);
-		Assert.All(Object.FindObjectsOfType<Flock>(), f => Assert.InRange(f.rigidbody.velocity.magnitude, 3.8f, 4.2f));
+		Assert.All(Object.FindObjectsOfType<Flock>(), f => Assert.InRange(f.GetComponent<Rigidbody>().velocity.magnitude, 3.8f, 4.2f));
 	}
 
 	[Fact]
@@ -108,7 +108,7 @@ public class FishTests {
 	[Fact]
 	public void wanderingFishPicksANewHeadingEvery2Seconds() {
 		Program.Scene scene = empty(false);
-		Rigidbody body = spawn(scene.wanderingFish, new Vector3(0, 10, -15), Vector3.forward).rigidbody;
+		Rigidbody body = spawn(scene.wanderingFish, new Vector3(0, 10, -15), Vector3.forward).GetComponent<Rigidbody>();
 		var changes = new List<int>();
 		Vector3 force = Vector3.zero;
 		for (int frame = 1; frame <= 210; frame++) {
@@ -169,15 +169,15 @@ public class FishTests {
 		Vector3 roam = firstForce(leader);
 		Assert.Equal(0.5f, new Vector3(roam.x, 0, roam.z - 1).magnitude, 2);
 		// low crabs are lifted; a high one falls
-		Assert.Equal(1 - 9.81f * Time.deltaTime, follower.rigidbody.velocity.y, 4);
-		Assert.Equal(1 - 9.81f * Time.deltaTime, leader.rigidbody.velocity.y, 4);
-		Assert.Equal(-9.81f * Time.deltaTime, high.rigidbody.velocity.y, 4);
+		Assert.Equal(1 - 9.81f * Time.deltaTime, follower.GetComponent<Rigidbody>().velocity.y, 4);
+		Assert.Equal(1 - 9.81f * Time.deltaTime, leader.GetComponent<Rigidbody>().velocity.y, 4);
+		Assert.Equal(-9.81f * Time.deltaTime, high.GetComponent<Rigidbody>().velocity.y, 4);
 		// from the next frame the follower, whose leader is 34° off its way, goes by arrival behind it and separation from it
 		Vector3 f = follower.transform.position, l = leader.transform.position;
 		Vector3 expected = (l - leader.transform.forward - f).normalized * 2 + (f - l).normalized;
-		Vector3 before = follower.rigidbody.velocity.normalized * 0.4f;
+		Vector3 before = follower.GetComponent<Rigidbody>().velocity.normalized * 0.4f;
 		Engine.playFrame();
-		Vector3 follow = (follower.rigidbody.velocity - before) / Time.deltaTime;
+		Vector3 follow = (follower.GetComponent<Rigidbody>().velocity - before) / Time.deltaTime;
 		Assert.Equal(expected.x, follow.x, 2);
 		Assert.Equal(expected.z, follow.z, 2);
 	}

@@ -88,15 +88,12 @@ namespace UnityEngine {
 		public T AddComponent<T>() where T : Component => (T)add(typeof(T));
 		public Component AddComponent(string className) => add(typeof(GameObject).Assembly.GetType("UnityEngine." + className));
 		public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
-		public Rigidbody rigidbody => GetComponent<Rigidbody>();
 	}
 
 	public class Component : Object {
 		public GameObject gameObject { get; internal set; }
 		public Transform transform => gameObject.transform;
 		public T GetComponent<T>() => gameObject.GetComponent<T>();
-		public Rigidbody rigidbody => GetComponent<Rigidbody>();
-		public Renderer renderer => GetComponent<Renderer>();
 	}
 
 	public class Transform : Component {

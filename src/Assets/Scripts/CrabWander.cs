@@ -170,7 +170,7 @@ public class CrabWander : MonoBehaviour {
 			rotate = Quaternion.LookRotation(GetComponent<Rigidbody>().velocity);
 			transform.rotation = Quaternion.Slerp(transform.rotation, rotate, Time.deltaTime * 2); //lerps
 		}
-		gameObject.rigidbody.AddForce(towards);
+		GetComponent<Rigidbody>().AddForce(towards);
 		Vector3 tempVelocity = GetComponent<Rigidbody>().velocity.normalized * maxSpeed;
 		if(transform.position.y <= height + hitPoint()){ //changes the y to neutralize floating and makes them not sink to ocean floor
 			GetComponent<Rigidbody>().velocity = new Vector3(tempVelocity.x, GetComponent<Rigidbody>().mass, tempVelocity.z);
