@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// the fish (jobs 5 to 11), copied from the example's prefabs as GenerateFish copies them
+// the fish, copied from the example's prefabs as GenerateFish copies them
 public class FishTests {
 	// the tiles scene after its first frame, with none of GenerateFish's fish; without ground, nothing stands in a fish's way
 	static Program.Scene empty(bool ground) {

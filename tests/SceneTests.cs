@@ -5,7 +5,7 @@ using Xunit;
 // the scene and the engine's loop are shared: one test at a time
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// the ground (jobs 1 to 4) and the light (job 12), in the scene the example builds
+// the ground and the light, in the scene the example builds
 public class SceneTests {
 	// the ground pieces lie round the one under the player, (2 half + 1) a side, size apart
 	static void assertCentred(GameObject player, int half, float size) {
