@@ -34,25 +34,25 @@ public class Wander : MonoBehaviour {
 
 	Vector3 setFlee() {
 		Vector3 flee = Vector3.zero;
-		Vector3 vector = transform.position;
-		Vector3 targetVector = player.transform.position;
-		if (vector.x >= 20 + targetVector.x) {
-			flee.x = -Mathf.Abs(40 + targetVector.x - vector.x);
+		Vector3 pos = transform.position;
+		Vector3 playerPos = player.transform.position;
+		if (pos.x >= 20 + playerPos.x) {
+			flee.x = -Mathf.Abs(40 + playerPos.x - pos.x);
 		}
-		else if (vector.x <= targetVector.x - 20) {
-			flee.x = Mathf.Abs(targetVector.x - 40 - vector.x);
+		else if (pos.x <= playerPos.x - 20) {
+			flee.x = Mathf.Abs(playerPos.x - 40 - pos.x);
 		}
 		
-		if (vector.z >= 20 + targetVector.z) {
-			flee.z = -Mathf.Abs(40 + targetVector.z - vector.z);
+		if (pos.z >= 20 + playerPos.z) {
+			flee.z = -Mathf.Abs(40 + playerPos.z - pos.z);
 		}
-		else if (vector.z <= targetVector.z - 20) {
-			flee.z = Mathf.Abs(targetVector.z - 40 - vector.z);
+		else if (pos.z <= playerPos.z - 20) {
+			flee.z = Mathf.Abs(playerPos.z - 40 - pos.z);
 		}
 		
 		float height = 24.5f;
-		if (vector.y >= height) {
-			flee.y = -Mathf.Abs(1 - vector.y);
+		if (pos.y >= height) {
+			flee.y = -Mathf.Abs(1 - pos.y);
 		}
 		return flee;
 	}
