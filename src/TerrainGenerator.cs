@@ -14,8 +14,7 @@ public class TerrainGenerator : MonoBehaviour {
 	private int bottom = 2;
 	private int right = 2;
 	
-	public float [,] diamondSquare(float[,] hs, int xStart, int yStart, int size, float noise) {
-		float[,] heights = hs;
+	public float [,] diamondSquare(float[,] heights, int xStart, int yStart, int size, float noise) {
 		if (size < 3) {
 			return heights;
 		}
@@ -47,14 +46,10 @@ public class TerrainGenerator : MonoBehaviour {
 
 		
 		// Break into 4 squares and recursively do it again
-		float[,] temp1 = diamondSquare(heights, xStart, yStart, mid + 1, noise / 2.0f);
-		heights = temp1;
-		temp1 = diamondSquare(heights, xStart, yStart + mid, mid + 1, noise / 2.0f);
-		heights = temp1;
-		temp1 = diamondSquare(heights, xStart + mid, yStart, mid + 1, noise / 2.0f);
-		heights = temp1;
-		temp1 = diamondSquare(heights, xStart + mid, yStart + mid, mid + 1, noise / 2.0f);
-		heights = temp1;
+		heights = diamondSquare(heights, xStart, yStart, mid + 1, noise / 2.0f);
+		heights = diamondSquare(heights, xStart, yStart + mid, mid + 1, noise / 2.0f);
+		heights = diamondSquare(heights, xStart + mid, yStart, mid + 1, noise / 2.0f);
+		heights = diamondSquare(heights, xStart + mid, yStart + mid, mid + 1, noise / 2.0f);
 		
 		return heights;
 	}
