@@ -334,79 +334,79 @@ public class TerrainGenerator : MonoBehaviour {
 		RaycastHit[] hits;
 		hits = Physics.RaycastAll(player.transform.position, -Vector3.up, 5);
 
-		int centercolumn;
+		int centerRow;
 		if (bottom < length/2) {
-			centercolumn = length - 1 - (length/2 - bottom - 1);
+			centerRow = length - 1 - (length/2 - bottom - 1);
 		}
 		else {
-			centercolumn = bottom - (length/2);
+			centerRow = bottom - (length/2);
 		}
 
-		int rightcolumn;
+		int centerColumn;
 		if (right < length/2) {
-			rightcolumn = length - 1 - (length/2 - right - 1);
+			centerColumn = length - 1 - (length/2 - right - 1);
 		}
 		else {
-			rightcolumn = right - (length/2);
+			centerColumn = right - (length/2);
 		}
 
-		int topcolumn;
+		int upperRow;
 		if (bottom < length/2+1) {
-			topcolumn = length - 1 - (length/2 - bottom);
+			upperRow = length - 1 - (length/2 - bottom);
 		}
 		else {
-			topcolumn = bottom - (length/2+1);
+			upperRow = bottom - (length/2+1);
 		}
 
-		int bottomcolumn;
-		if (topcolumn <= length-3) {
-			bottomcolumn = topcolumn+2;
+		int lowerRow;
+		if (upperRow <= length-3) {
+			lowerRow = upperRow+2;
 		}
 		else {
-			bottomcolumn = topcolumn - (length -2);
+			lowerRow = upperRow - (length -2);
 		}
 
-		int rightrow;
+		int leftColumn;
 		if (right < length/2+1) {
-			rightrow = length - 1 - (length/2 - right);
+			leftColumn = length - 1 - (length/2 - right);
 		}
 		else {
-			rightrow = right - (length/2+1);
+			leftColumn = right - (length/2+1);
 		}
 
-		int leftrow;
-		if (rightrow <= length-3) {
-			leftrow = rightrow+2;
+		int rightColumn;
+		if (leftColumn <= length-3) {
+			rightColumn = leftColumn+2;
 		}
 		else {
-			leftrow = rightrow - (length -2);
+			rightColumn = leftColumn - (length -2);
 		}
 		foreach (RaycastHit hit in hits) {
-			if (hit.collider.gameObject == terrains[topcolumn, rightcolumn]) {
+			if (hit.collider.gameObject == terrains[upperRow, centerColumn]) {
 				moveRowToTop();
 			}
-			else if (hit.collider.gameObject == terrains[bottomcolumn, rightcolumn]) {
+			else if (hit.collider.gameObject == terrains[lowerRow, centerColumn]) {
 				moveRowToBottom();
 			}
-			else if (hit.collider.gameObject == terrains[centercolumn, rightrow]) {
+			else if (hit.collider.gameObject == terrains[centerRow, leftColumn]) {
 				moveColumnLeft();
 			}
-			else if (hit.collider.gameObject == terrains[centercolumn, leftrow]) {
+			else if (hit.collider.gameObject == terrains[centerRow, rightColumn]) {
 				moveColumnRight();
 			}
-			else if (hit.collider.gameObject == terrains[topcolumn, rightrow]) {
+			else if (hit.collider.gameObject == terrains[upperRow, leftColumn]) {
 				moveColumnLeft();
 				moveRowToTop();
 			}
-			else if (hit.collider.gameObject == terrains[topcolumn, leftrow]) {
+			else if (hit.collider.gameObject == terrains[upperRow, rightColumn]) {
 				moveColumnRight();
 				moveRowToTop();
 			}
-			else if (hit.collider.gameObject == terrains[bottomcolumn, rightrow]) {
+			else if (hit.collider.gameObject == terrains[lowerRow, leftColumn]) {
 				moveColumnLeft();
 				moveRowToBottom();
 			}
-			else if (hit.collider.gameObject == terrains[bottomcolumn, leftrow]) {
+			else if (hit.collider.gameObject == terrains[lowerRow, rightColumn]) {
 				moveColumnRight();
 				moveRowToBottom();
 			}
