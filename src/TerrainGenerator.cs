@@ -120,8 +120,8 @@ public class TerrainGenerator : MonoBehaviour {
 	private void initializeTerrains() {
 				
 		int width = 100;
-		for (int x=0; x<3; x++) {
-			for (int y=0; y<3; y++) {
+		for (int x=0; x<length; x++) {
+			for (int y=0; y<length; y++) {
 
 				TerrainData terrainData = new TerrainData ();
 				terrainData.size = new Vector3 (width, 1, width);
